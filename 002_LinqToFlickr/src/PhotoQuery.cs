@@ -1,0 +1,192 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Query;
+using System.Expressions;
+using FlickrNet;
+
+namespace LinqToFlickr
+{
+    /// <summary>
+    /// Query over photos that records equality filters from a Where expression and sends them as
+    /// one photo search when enumerated.
+    /// </summary>
+    public class PhotoQuery : IQueryable<FlickrPhoto>
+    {
+        private string AppKey;
+        Expression _expression;
+        private string _tags;
+        private string _title;
+        private string _photoId;
+        private DateTime? _dateAdded;
+        private string _userId;
+
+        public PhotoQuery(string AppKey)
+        {
+            this.AppKey = AppKey;
+        }
+
+        #region Implementation of IQueryable<FlickrPhoto>
+
+        /// <summary>
+        /// Keeps only the latest expression and returns this same instance, so chaining another
+        /// operator replaces the stored Where.
+        /// </summary>
+        public IQueryable<S> CreateQuery<S>(Expression expression)
+        {
+            _expression = expression;
+            
+            return (IQueryable<S>) this;
+        }
+
+        public S Execute<S>(Expression expression)
+        {
+            throw new NotSupportedException();
+        }
+
+        IEnumerator<FlickrPhoto> IEnumerable<FlickrPhoto>.GetEnumerator()
+        {
+            // Works only because the non-generic enumerator is an IEnumerator<FlickrPhoto> built
+            // in QueryPhotoExpression.
+            return (IEnumerator<FlickrPhoto>) ((IEnumerable) this).GetEnumerator();
+        }
+
+        #endregion
+
+        #region Implementation of IQueryable
+
+        public IQueryable CreateQuery(Expression expression)
+        {
+            return this.CreateQuery<FlickrPhoto>(expression);
+        }
+        
+        public Type ElementType
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public object Execute(Expression expression)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Expression Expression
+        {
+            // Exposes this instance as a constant so the query operators build their call
+            // expressions on top of it.
+            get { return Expression.Constant(this); }
+        }
+
+        #endregion
+
+        #region Implementation of IEnumerable
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            var methodCall = _expression as MethodCallExpression;
+            // Only a Where call directly on this query is accepted; any other outer operator
+            // throws here.
+            if (methodCall == null || methodCall.Method.Name != "Where")
+                throw new NotImplementedException();
+
+            // The parameters are the source constant and the quoted lambda; nodes other than
+            // AndAlso, Lambda and MethodCall are passed over.
+            foreach(var expression in methodCall.Parameters)
+            {
+                ParseExpression(expression);
+            }
+            return QueryPhotoExpression();
+        }
+
+        private IEnumerator<FlickrPhoto> QueryPhotoExpression()
+        {
+            Flickr flickr = new Flickr(AppKey);
+            PhotoSearchOptions searchOptions = new PhotoSearchOptions();
+            // Unset filters stay null and are passed as they are; _photoId is recorded but never
+            // sent.
+            searchOptions.Tags = _tags;
+            searchOptions.Text = _title;
+            searchOptions.UserId = _userId;
+            if (_dateAdded != null)
+                searchOptions.MinUploadDate = (DateTime)_dateAdded;
+
+            var photos = flickr.PhotosSearch(searchOptions);
+            var resultPhotos = new List<FlickrPhoto>(photos.PhotoCollection.Count);
+            foreach (Photo photo in photos.PhotoCollection)
+            {
+                resultPhotos.Add(new FlickrPhoto(photo));
+            }
+            return resultPhotos.GetEnumerator();
+        }
+
+        private void ParseExpression(Expression param)
+        {
+            switch (param.NodeType)
+            {
+                case ExpressionType.AndAlso:
+                    AndAlso(param as BinaryExpression);
+                    break;
+                case ExpressionType.Lambda:
+                    ParseExpression(((LambdaExpression) param).Body);
+                    break;
+                case ExpressionType.MethodCall:
+                    MethodCall(param as MethodCallExpression);
+                    break;
+            }
+        }
+
+        private void MethodCall(MethodCallExpression methodCallExpression)
+        {
+            switch (methodCallExpression.Method.Name)
+            {
+                // Only property == constant on FlickrPhoto is read; the reversed order, other
+                // operators and unknown properties are passed over. A repeated property keeps the
+                // last value.
+                case "op_Equality":
+                    if (methodCallExpression.Parameters[0].NodeType == ExpressionType.MemberAccess)
+                    {
+                        MemberExpression memberExpression = methodCallExpression.Parameters[0] as MemberExpression;
+                        if (memberExpression.Expression.Type == typeof (FlickrPhoto))
+                        {
+                            if (methodCallExpression.Parameters[1].NodeType == ExpressionType.Constant)
+                            {
+                                ConstantExpression constantExpression = methodCallExpression.Parameters[1] as ConstantExpression;
+                                switch (memberExpression.Member.Name)
+                                {
+                                    case "Title":
+                                        _title = constantExpression.Value.ToString();
+                                        break;
+                                    case "Tags":
+                                        _tags = constantExpression.Value.ToString();
+                                        break;
+                                    case "PhotoId":
+                                        _photoId = constantExpression.Value.ToString();
+                                        break;
+                                    case "DateAdded":
+                                        // Needs a DateTime constant; a constant of any other type
+                                        // throws on this cast.
+                                        _dateAdded = (DateTime?) constantExpression.Value;
+                                        break;
+                                    case "UserId":
+                                        _userId = constantExpression.Value.ToString();
+                                        break;
+                                }
+                            }
+                        }
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Both sides are parsed, so every filter joined with &amp;&amp; is applied; || is never
+        /// handled.
+        /// </summary>
+        private void AndAlso(BinaryExpression binaryExpression)
+        {
+            ParseExpression(binaryExpression.Left);
+            ParseExpression(binaryExpression.Right);
+        }
+        #endregion
+    }
+}
