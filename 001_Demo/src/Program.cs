@@ -1,7 +1,7 @@
 using System;
-using System.Query;
+using System.Linq;
 using LinqToFlickr;
-using System.Expressions;
+using System.Linq.Expressions;
 
 namespace Demo
 {

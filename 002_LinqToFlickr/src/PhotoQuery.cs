@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Query;
-using System.Expressions;
+using System.Linq;
+using System.Linq.Expressions;
 using FlickrNet;
 
 namespace LinqToFlickr
@@ -11,7 +11,7 @@ namespace LinqToFlickr
     /// Query over photos that records equality filters from a Where expression and sends them as
     /// one photo search when enumerated.
     /// </summary>
-    public class PhotoQuery : IQueryable<FlickrPhoto>
+    public class PhotoQuery : IQueryable<FlickrPhoto>, IQueryProvider
     {
         private string AppKey;
         Expression _expression;
@@ -77,6 +77,11 @@ namespace LinqToFlickr
             get { return Expression.Constant(this); }
         }
 
+        public IQueryProvider Provider
+        {
+            get { return this; }
+        }
+
         #endregion
 
         #region Implementation of IEnumerable
@@ -91,7 +96,7 @@ namespace LinqToFlickr
 
             // The parameters are the source constant and the quoted lambda; nodes other than
             // AndAlso, Lambda and MethodCall are passed over.
-            foreach(var expression in methodCall.Parameters)
+            foreach(var expression in methodCall.Arguments)
             {
                 ParseExpression(expression);
             }
@@ -129,7 +134,7 @@ namespace LinqToFlickr
                 case ExpressionType.Lambda:
                     ParseExpression(((LambdaExpression) param).Body);
                     break;
-                case ExpressionType.MethodCall:
+                case ExpressionType.Call:
                     MethodCall(param as MethodCallExpression);
                     break;
             }
@@ -143,14 +148,14 @@ namespace LinqToFlickr
                 // operators and unknown properties are passed over. A repeated property keeps the
                 // last value.
                 case "op_Equality":
-                    if (methodCallExpression.Parameters[0].NodeType == ExpressionType.MemberAccess)
+                    if (methodCallExpression.Arguments[0].NodeType == ExpressionType.MemberAccess)
                     {
-                        MemberExpression memberExpression = methodCallExpression.Parameters[0] as MemberExpression;
+                        MemberExpression memberExpression = methodCallExpression.Arguments[0] as MemberExpression;
                         if (memberExpression.Expression.Type == typeof (FlickrPhoto))
                         {
-                            if (methodCallExpression.Parameters[1].NodeType == ExpressionType.Constant)
+                            if (methodCallExpression.Arguments[1].NodeType == ExpressionType.Constant)
                             {
-                                ConstantExpression constantExpression = methodCallExpression.Parameters[1] as ConstantExpression;
+                                ConstantExpression constantExpression = methodCallExpression.Arguments[1] as ConstantExpression;
                                 switch (memberExpression.Member.Name)
                                 {
                                     case "Title":
