@@ -94,8 +94,8 @@ namespace LinqToFlickr
             if (methodCall == null || methodCall.Method.Name != "Where")
                 throw new NotImplementedException();
 
-            // The parameters are the source constant and the quoted lambda; nodes other than
-            // AndAlso, Lambda and MethodCall are passed over.
+            // The arguments are the source constant and the quoted lambda; nodes other than
+            // AndAlso, Quote, Lambda, Equal with an operator method and Call are passed over.
             foreach(var expression in methodCall.Arguments)
             {
                 ParseExpression(expression);
@@ -131,8 +131,17 @@ namespace LinqToFlickr
                 case ExpressionType.AndAlso:
                     AndAlso(param as BinaryExpression);
                     break;
+                case ExpressionType.Quote:
+                    ParseExpression(((UnaryExpression) param).Operand);
+                    break;
                 case ExpressionType.Lambda:
                     ParseExpression(((LambdaExpression) param).Body);
+                    break;
+                case ExpressionType.Equal:
+                    // == arrives as an Equal node carrying op_Equality; read it as that call.
+                    var equal = (BinaryExpression) param;
+                    if (equal.Method != null)
+                        MethodCall(Expression.Call(equal.Method, equal.Left, equal.Right));
                     break;
                 case ExpressionType.Call:
                     MethodCall(param as MethodCallExpression);
