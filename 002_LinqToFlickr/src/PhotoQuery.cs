@@ -29,14 +29,15 @@ namespace LinqToFlickr
         #region Implementation of IQueryable<FlickrPhoto>
 
         /// <summary>
-        /// Keeps only the latest expression and returns this same instance, so chaining another
-        /// operator replaces the stored Where.
+        /// Returns a new query that keeps only this expression, so chaining another operator
+        /// replaces the stored Where and each query parses its own filters.
         /// </summary>
         public IQueryable<S> CreateQuery<S>(Expression expression)
         {
-            _expression = expression;
+            var query = new PhotoQuery(AppKey);
+            query._expression = expression;
             
-            return (IQueryable<S>) this;
+            return (IQueryable<S>) query;
         }
 
         public S Execute<S>(Expression expression)
@@ -94,8 +95,9 @@ namespace LinqToFlickr
             if (methodCall == null || methodCall.Method.Name != "Where")
                 throw new NotImplementedException();
 
-            // The arguments are the source constant and the quoted lambda; nodes other than
-            // AndAlso, Quote, Lambda, Equal with an operator method and Call are passed over.
+            // The arguments are the source constant and the quoted lambda; || and comparisons other
+            // than == throw, and nodes other than AndAlso, Quote, Lambda, Equal with an operator
+            // method and Call are passed over.
             foreach(var expression in methodCall.Arguments)
             {
                 ParseExpression(expression);
@@ -107,19 +109,20 @@ namespace LinqToFlickr
         {
             Flickr flickr = new Flickr(AppKey);
             PhotoSearchOptions searchOptions = new PhotoSearchOptions();
-            // Unset filters stay null and are passed as they are; _photoId is recorded but never
-            // sent.
+            // Unset filters stay null and are passed as they are; the search takes no photo id, so
+            // _photoId is applied to its results.
             searchOptions.Tags = _tags;
             searchOptions.Text = _title;
             searchOptions.UserId = _userId;
             if (_dateAdded != null)
-                searchOptions.MinUploadDate = (DateTime)_dateAdded;
+                searchOptions.MinUploadDate = searchOptions.MaxUploadDate = (DateTime)_dateAdded;
 
             var photos = flickr.PhotosSearch(searchOptions);
             var resultPhotos = new List<FlickrPhoto>(photos.PhotoCollection.Count);
             foreach (Photo photo in photos.PhotoCollection)
             {
-                resultPhotos.Add(new FlickrPhoto(photo));
+                if (_photoId == null || photo.PhotoId == _photoId)
+                    resultPhotos.Add(new FlickrPhoto(photo));
             }
             return resultPhotos.GetEnumerator();
         }
@@ -146,6 +149,14 @@ namespace LinqToFlickr
                 case ExpressionType.Call:
                     MethodCall(param as MethodCallExpression);
                     break;
+                case ExpressionType.OrElse:
+                case ExpressionType.NotEqual:
+                case ExpressionType.LessThan:
+                case ExpressionType.LessThanOrEqual:
+                case ExpressionType.GreaterThan:
+                case ExpressionType.GreaterThanOrEqual:
+                    // Cannot be sent as one search.
+                    throw new NotImplementedException();
             }
         }
 
@@ -193,8 +204,8 @@ namespace LinqToFlickr
         }
 
         /// <summary>
-        /// Both sides are parsed, so every filter joined with &amp;&amp; is applied; || is never
-        /// handled.
+        /// Both sides are parsed, so every filter joined with &amp;&amp; is applied; || throws in
+        /// ParseExpression.
         /// </summary>
         private void AndAlso(BinaryExpression binaryExpression)
         {

@@ -43,6 +43,7 @@ namespace FlickrNet
         public string Text { get; set; }
         public string UserId { get; set; }
         public DateTime MinUploadDate { get; set; }
+        public DateTime MaxUploadDate { get; set; }
 
         internal bool Matches(Photo photo)
         {
@@ -53,6 +54,8 @@ namespace FlickrNet
                 return false;
             if (Text != null && !photo.Title.Contains(Text, StringComparison.OrdinalIgnoreCase)
                              && !photo.CleanTags.Contains(Text, StringComparison.OrdinalIgnoreCase))
+                return false;
+            if (MaxUploadDate != DateTime.MinValue && photo.DateAdded > MaxUploadDate)
                 return false;
             return photo.DateAdded >= MinUploadDate;
         }

@@ -40,7 +40,27 @@ namespace LinqToFlickr.Tests
         }
 
         [Fact]
-        public void DateAddedFilterKeepsPhotosUploadedOnOrAfterIt()
+        public void QueriesFromOneSourceKeepTheirOwnFilters()
+        {
+            var source = new PhotoQuery("key");
+            var dawn = source.Where(p => p.Title == "DAWN");
+            Assert.Equal(new[] { "1001" }, dawn.AsEnumerable().Select(p => p.PhotoId).ToArray());
+
+            var bridgeOwner = source.Where(p => p.UserId == "11111111@N00");
+            Assert.Equal(new[] { "1003" }, bridgeOwner.AsEnumerable().Select(p => p.PhotoId).ToArray());
+            Assert.Equal(new[] { "1001" }, dawn.AsEnumerable().Select(p => p.PhotoId).ToArray());
+        }
+
+        [Fact]
+        public void PhotoIdFilterKeepsOnlyThatPhoto()
+        {
+            var photos = from p in new PhotoQuery("key") where p.PhotoId == "1002" select p;
+
+            Assert.Equal(new[] { "1002" }, photos.AsEnumerable().Select(p => p.PhotoId).ToArray());
+        }
+
+        [Fact]
+        public void DateAddedFilterKeepsPhotosUploadedOnThatDate()
         {
             var p = Expression.Parameter(typeof(FlickrPhoto), "p");
             var filter = Expression.Lambda<Func<FlickrPhoto, bool>>(
@@ -48,15 +68,17 @@ namespace LinqToFlickr.Tests
 
             var photos = new PhotoQuery("key").Where(filter);
 
-            Assert.Equal(new[] { "1002", "1003", "1004" }, photos.AsEnumerable().Select(photo => photo.PhotoId).ToArray());
+            Assert.Equal(new[] { "1002" }, photos.AsEnumerable().Select(photo => photo.PhotoId).ToArray());
         }
 
         [Fact]
-        public void OuterOperatorOtherThanWhereThrows()
+        public void QueriesThatAreNotOneSearchThrow()
         {
-            var photos = new PhotoQuery("key").Take(1);
+            var photos = new PhotoQuery("key");
 
-            Assert.Throws<NotImplementedException>(() => photos.GetEnumerator());
+            Assert.Throws<NotImplementedException>(() => photos.Take(1).GetEnumerator());
+            Assert.Throws<NotImplementedException>(() => photos.Where(p => p.Title == "DAWN" || p.Title == "bridge").GetEnumerator());
+            Assert.Throws<NotImplementedException>(() => photos.Where(p => p.Title != "DAWN").GetEnumerator());
         }
     }
 }
